@@ -285,14 +285,14 @@ namespace PowerManagerProvider
                 {
                     State.logger.verbose("DecodeRequestDirectives failed to process input. Response = {0}", ddc);
                     xmlResponse = "";
-                    value = (Int32)ddc;
+                    return (Int32)ddc;
                 }
                 //Exec does not support rollback
                 else if (rollback == true)
                 {
                     State.logger.warning("Rollback not supported");
                     xmlResponse = "";
-                    value = (Int32)ItemDispositionCode.ItemDispositionCode_RollbackDenied;
+                    return (Int32)ItemDispositionCode.ItemDispositionCode_RollbackDenied;
                 }
                 else
                 {
@@ -538,7 +538,7 @@ namespace PowerManagerProvider
             State.logger.information(peakPowerValue);
             try
             {
-                var setCasl = (CaslCommand)Activator.CreateInstance(Type.GetTypeFromCLSID(new System.Guid("CA490AE1-8C69-45D5-9533-D4692726F2FB")));
+                var setCasl = new CaslCommand();
                 var peakShiftValue = GetXmlFromJson(peakPowerValue);
                 setCasl.Set("PowerControl.PeakShift", peakShiftValue);
 
@@ -584,7 +584,7 @@ namespace PowerManagerProvider
 
                     string xmlInput = XmlHelper.SerializeToXmlString(input, new System.Text.UTF8Encoding(), true);
 
-                    var setCasl = (CaslCommand)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("CA490AE1-8C69-45D5-9533-D4692726F2FB")));
+                    var setCasl = new CaslCommand();
                     setCasl.Set("PowerControl.PeakShift", xmlInput);
                 }
                 // Everything ok
@@ -608,7 +608,7 @@ namespace PowerManagerProvider
             try
             {
                 //Quick call
-                var getCasl = (CaslCommand)Activator.CreateInstance(Type.GetTypeFromCLSID(new System.Guid("CA490AE1-8C69-45D5-9533-D4692726F2FB")));
+                var getCasl = new CaslCommand();
                 object GetvReturnValue;
                 getCasl.Get("PowerControl.PeakShift", out GetvReturnValue);
 
@@ -636,7 +636,7 @@ namespace PowerManagerProvider
             try
             {
                 //Quick call
-                var getCasl = (CaslCommand)Activator.CreateInstance(Type.GetTypeFromCLSID(new System.Guid("CA490AE1-8C69-45D5-9533-D4692726F2FB")));
+                var getCasl = new CaslCommand();
                 object GetvReturnValue;
                 getCasl.Get("PowerControl.BatterySwitchThreshold", out GetvReturnValue);
 
@@ -664,7 +664,7 @@ namespace PowerManagerProvider
             try
             {
                 //Quick call
-                var getCasl = (CaslCommand)Activator.CreateInstance(Type.GetTypeFromCLSID(new System.Guid("CA490AE1-8C69-45D5-9533-D4692726F2FB")));
+                var getCasl = new CaslCommand();
                 object GetvReturnValue;
                 getCasl.Get("PowerControl.PeakShift", out GetvReturnValue);
 

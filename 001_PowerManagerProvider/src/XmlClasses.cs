@@ -1,5 +1,19 @@
 namespace PowerManagerProvider
 {
+    [System.Xml.Serialization.XmlRoot(ElementName = "SetPeakShiftTimesInput")]
+    public class SetPeakShiftTimesInput
+    {
+        [System.Xml.Serialization.XmlElement(ElementName = "Input")]
+        public Input Input { get; set; }
+    }
+
+    [System.Xml.Serialization.XmlRoot(ElementName = "GetPeakShiftTimesOutput")]
+    public class GetPeakShiftTimesOutput
+    {
+        [System.Xml.Serialization.XmlElement(ElementName = "Output")]
+        public Output Output { get; set; }
+    }
+
     [System.Xml.Serialization.XmlRoot(ElementName = "Output")]
     public class Output
     {
