@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text;
 using System.Xml.Linq;
 using com.hp.siam.models;
 using PowerManagerProvider;
@@ -62,6 +63,11 @@ namespace PowerManagerTests
             Assert.Equal("{\"PeakShiftTimeSpans\":{\"Sunday\":null,\"Monday\":{\"StartTime\":\"17:00\",\"StopTime\":\"20:00\"},\"Tuesday\":null,\"Wednesday\":null,"
                 + "\"Thursday\":null,\"Friday\":{\"StartTime\":\"18:00\",\"StopTime\":\"21:00\"},\"Saturday\":null},\"ShiftToACPower\":\"30\"}", PeakPower());
             AssertItem(Call(SW_PeakShift.get, "<get><item name=\"BatterySwitchThreshold\"/></get>")[0], ItemDispositionCode.ItemDispositionCode_Success, "30");
+
+            items = Call(SW_PeakShift.put, "<put><item name=\"PeakPower\">{\"PeakShiftTimeSpans\":{},\"ShiftToACPower\":\"thirty\"}</item></put>");
+            AssertItem(items.Single(), ItemDispositionCode.ItemDispositionCode_WMIError);
+            Assert.Contains("\"Friday\":{\"StartTime\":\"18:00\"", PeakPower());
+            Assert.Contains("<Start>17:00</Start>", XmlHelper.SerializeToXmlString(new Timespan { Start = "17:00" }, Encoding.Unicode, false));
         }
 
         [Fact]

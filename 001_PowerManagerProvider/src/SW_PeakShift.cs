@@ -195,6 +195,8 @@ namespace PowerManagerProvider
             catch (Exception e)
             {
                 State.logger.verbose("Error in get method: ", e);
+                xmlResponse = "";
+                return (Int32)ItemDispositionCode.ItemDispositionCode_WMIError;
             }
 
             DocumentDispositionCode ret = DocumentDispositionCode.CommunicationDispositionCode_Success;
@@ -253,6 +255,8 @@ namespace PowerManagerProvider
             catch (Exception e)
             {
                 State.logger.verbose("Error in put method: ", e);
+                xmlResponse = "";
+                return (Int32)ItemDispositionCode.ItemDispositionCode_WMIError;
             }
             DocumentDispositionCode ret = DocumentDispositionCode.CommunicationDispositionCode_Success;
             return (Int32)putResponse.toXml(ret, out xmlResponse);
@@ -345,6 +349,8 @@ namespace PowerManagerProvider
             catch (System.Exception e)
             {
                 State.logger.verbose("Error in exec method: ", e);
+                xmlResponse = "";
+                return (Int32)ItemDispositionCode.ItemDispositionCode_WMIError;
             }
             value = (Int32)execResponse.toXml(DocumentDispositionCode.CommunicationDispositionCode_Success, out xmlResponse);
             State.logger.traceout("iRet = {0}", value);
@@ -540,10 +546,10 @@ namespace PowerManagerProvider
             {
                 var setCasl = new CaslCommand();
                 var peakShiftValue = GetXmlFromJson(peakPowerValue);
+                var threshold = Convert.ToUInt32(JsonHelper.ReadToObject(peakPowerValue).ShiftToACPower);
                 setCasl.Set("PowerControl.PeakShift", peakShiftValue);
 
-                var threshold = JsonHelper.ReadToObject(peakPowerValue).ShiftToACPower;
-                setCasl.Set("PowerControl.BatterySwitchThreshold", Convert.ToUInt32(threshold));
+                setCasl.Set("PowerControl.BatterySwitchThreshold", threshold);
                 var setRet = ItemDispositionCode.ItemDispositionCode_Success;
                 return setRet;
             }
@@ -556,6 +562,11 @@ namespace PowerManagerProvider
             {
                 State.logger.verbose("ERROR: " + ex.Message);
                 return ItemDispositionCode.ItemDispositionCode_Denied; 
+            }
+            catch (Exception ex)
+            {
+                State.logger.verbose("ERROR: " + ex.Message);
+                return ItemDispositionCode.ItemDispositionCode_WMIError;
             }
         }
 

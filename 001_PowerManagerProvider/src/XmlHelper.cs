@@ -25,7 +25,7 @@ namespace PowerManagerProvider
 
             using (MemoryStream MS = new MemoryStream())
             {
-                using (TextWriter TW = new StreamWriter(MS))
+                using (TextWriter TW = new StreamWriter(MS, encoding))
                 {
                     if (removeNamespace)
                     {
