@@ -199,8 +199,7 @@ namespace PowerManagerProvider
                 return (Int32)ItemDispositionCode.ItemDispositionCode_WMIError;
             }
 
-            DocumentDispositionCode ret = DocumentDispositionCode.CommunicationDispositionCode_Success;
-            return (Int32)getResponse.toXml(ret, out xmlResponse);
+            return (Int32)getResponse.toXml(DocumentDispositionCode.CommunicationDispositionCode_Success, out xmlResponse);
         }
 
         /// <summary>
@@ -258,8 +257,7 @@ namespace PowerManagerProvider
                 xmlResponse = "";
                 return (Int32)ItemDispositionCode.ItemDispositionCode_WMIError;
             }
-            DocumentDispositionCode ret = DocumentDispositionCode.CommunicationDispositionCode_Success;
-            return (Int32)putResponse.toXml(ret, out xmlResponse);
+            return (Int32)putResponse.toXml(DocumentDispositionCode.CommunicationDispositionCode_Success, out xmlResponse);
         }
 
         /// <summary>
@@ -341,8 +339,8 @@ namespace PowerManagerProvider
                             }
                         }
 
-                        State.logger.verbose("Adding directive {0}", ((SiamExec)item).Method);
-                        execResponse.responses.Add(evaluateExecOperation((SiamExec)item));
+                        State.logger.verbose("Adding directive {0}", current.Method);
+                        execResponse.responses.Add(evaluateExecOperation(current));
                     }
                 }
             }
@@ -550,8 +548,7 @@ namespace PowerManagerProvider
                 setCasl.Set("PowerControl.PeakShift", peakShiftValue);
 
                 setCasl.Set("PowerControl.BatterySwitchThreshold", threshold);
-                var setRet = ItemDispositionCode.ItemDispositionCode_Success;
-                return setRet;
+                return ItemDispositionCode.ItemDispositionCode_Success;
             }
             catch (IOException ex)
             {
@@ -599,8 +596,7 @@ namespace PowerManagerProvider
                     setCasl.Set("PowerControl.PeakShift", xmlInput);
                 }
                 // Everything ok
-                var setRet = ItemDispositionCode.ItemDispositionCode_Success;
-                return setRet;
+                return ItemDispositionCode.ItemDispositionCode_Success;
             }
             catch (Exception ex)
             {
@@ -687,8 +683,7 @@ namespace PowerManagerProvider
                 string returnedValue = GetvReturnValue.ToString();
                 //CASL's MQL is just numbers
 
-                var json = GetJsonFromXml(returnedValue, peakShift);
-                return json;
+                return GetJsonFromXml(returnedValue, peakShift);
             }
             catch (IOException e)
             {
