@@ -120,11 +120,11 @@ namespace PowerManagerProvider
             {
                 try
                 {
-                    string bRet = State.IsManaged.ToString();
+                    string isManaged = State.IsManaged.ToString();
 
-                    State.logger.verbose("Reading IsManaged: ", bRet);
+                    State.logger.verbose("Reading IsManaged: ", isManaged);
 
-                    return bRet;
+                    return isManaged;
                 }
                 catch (Exception e)
                 {
@@ -700,15 +700,15 @@ namespace PowerManagerProvider
         /// <summary>
         /// Gets the JSON from SIAM's get XML got from Casl.
         /// </summary>
-        /// <param name="thresholdXml">Xml string containing Threshold.</param>
-        /// <param name="peakShiftInstance">Deserialized Casl InputSet instance.</param>
+        /// <param name="threshold">Switch to AC power battery threshold, as Casl returns it.</param>
+        /// <param name="peakShiftInstance">Deserialized Casl peak shift schedule.</param>
         /// <returns>Data in SIAM's Json.</returns>
-        private static string GetJsonFromXml(string thresholdXml, GetPeakShiftTimesOutput peakShiftInstance)
+        private static string GetJsonFromXml(string threshold, GetPeakShiftTimesOutput peakShiftInstance)
         {
             PeakPower peakPower = new PeakPower()
             {
                 PeakShiftTimeSpans = new PeakShiftTimeSpans(),
-                ShiftToACPower = thresholdXml
+                ShiftToACPower = threshold
             };
 
             if (peakShiftInstance.Output.Data.Sunday.Timespan.Start != null)

@@ -64,9 +64,9 @@ namespace PowerManagerService
                     EventLog.WriteEntry("Tearing down IXVEVO Power Manager provider instance!");
                 }
             }
-            catch (Exception customException)
+            catch (Exception exception)
             {
-                EventLog.WriteEntry(string.Format("IXVEVO Power Manager provider revoke failed : {0}", customException.Message));
+                EventLog.WriteEntry(string.Format("IXVEVO Power Manager provider revoke failed : {0}", exception.Message));
             }
             // Written even when revoking threw, because the catch above swallows every exception.
             EventLog.WriteEntry("IXVEVO Power Manager remote administration support service stopped.");
