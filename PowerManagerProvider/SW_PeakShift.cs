@@ -398,7 +398,7 @@ namespace PowerManagerProvider
 
             switch (methodName)
             {
-                case "PEAKSHIFT":
+                case PowerManagerConstants.PEAKSHIFTKEY:
                     ItemDispositionCode peakShiftCode = ItemDispositionCode.ItemDispositionCode_Success;
                     string sPeakShiftValue = getPeakShiftSchedule();
 
@@ -417,7 +417,7 @@ namespace PowerManagerProvider
                                 Info = SiamDirective.ItemDispositionCodeDictionary[peakShiftCode]
                             };
                     break;
-                case "BATTERYSWITCHTHRESHOLD":
+                case PowerManagerConstants.THRESHOLDKEY:
                     ItemDispositionCode batterySwitchThresholdCode = ItemDispositionCode.ItemDispositionCode_Success;
                     string sBatterySwitchThreshold = getBatterySwitchThreshold();
 
@@ -435,7 +435,7 @@ namespace PowerManagerProvider
                                 Info = SiamDirective.ItemDispositionCodeDictionary[batterySwitchThresholdCode]
                             };
                     break;
-                case "PEAKPOWER":
+                case PowerManagerConstants.PEAKPOWERKEY:
                     ItemDispositionCode peakPowerValueCode = ItemDispositionCode.ItemDispositionCode_Success;
                     string sPeakPowerValue = getPeakPower();
 
@@ -453,7 +453,7 @@ namespace PowerManagerProvider
                                 Info = SiamDirective.ItemDispositionCodeDictionary[peakPowerValueCode]
                             };
                     break;
-                case "ISMANAGED":
+                case PowerManagerConstants.MANAGEDMODEKEY:
                     ItemDispositionCode isManagedCode = ItemDispositionCode.ItemDispositionCode_Success;
 
                     ret = new SiamGetItemResponse()
@@ -511,7 +511,7 @@ namespace PowerManagerProvider
 
             switch (methodName)
             {
-                case "PEAKPOWER":
+                case PowerManagerConstants.PEAKPOWERKEY:
                     ItemDispositionCode code = setPeakPower(operation.Value);
                     return new SiamPutItemResponse()
                     {
@@ -545,9 +545,9 @@ namespace PowerManagerProvider
                 var setCasl = new CaslCommand();
                 var peakShiftValue = GetXmlFromJson(peakPowerValue);
                 var threshold = Convert.ToUInt32(JsonHelper.ReadToObject(peakPowerValue).ShiftToACPower);
-                setCasl.Set("PowerControl.PeakShift", peakShiftValue);
+                setCasl.Set(PowerManagerConstants.PEAKSHIFTCASLCOMMAND, peakShiftValue);
 
-                setCasl.Set("PowerControl.BatterySwitchThreshold", threshold);
+                setCasl.Set(PowerManagerConstants.THRESHOLDCASLCOMMAND, threshold);
                 return ItemDispositionCode.ItemDispositionCode_Success;
             }
             catch (IOException ex)
@@ -593,7 +593,7 @@ namespace PowerManagerProvider
                     string xmlInput = XmlHelper.SerializeToXmlString(input, new System.Text.UTF8Encoding(), true);
 
                     var setCasl = new CaslCommand();
-                    setCasl.Set("PowerControl.PeakShift", xmlInput);
+                    setCasl.Set(PowerManagerConstants.PEAKSHIFTCASLCOMMAND, xmlInput);
                 }
                 // Everything ok
                 return ItemDispositionCode.ItemDispositionCode_Success;
@@ -617,7 +617,7 @@ namespace PowerManagerProvider
                 //Quick call
                 var getCasl = new CaslCommand();
                 object GetvReturnValue;
-                getCasl.Get("PowerControl.PeakShift", out GetvReturnValue);
+                getCasl.Get(PowerManagerConstants.PEAKSHIFTCASLCOMMAND, out GetvReturnValue);
 
                 return GetvReturnValue.ToString();
             }
@@ -645,7 +645,7 @@ namespace PowerManagerProvider
                 //Quick call
                 var getCasl = new CaslCommand();
                 object GetvReturnValue;
-                getCasl.Get("PowerControl.BatterySwitchThreshold", out GetvReturnValue);
+                getCasl.Get(PowerManagerConstants.THRESHOLDCASLCOMMAND, out GetvReturnValue);
 
                 return GetvReturnValue.ToString();
             }
@@ -673,12 +673,12 @@ namespace PowerManagerProvider
                 //Quick call
                 var getCasl = new CaslCommand();
                 object GetvReturnValue;
-                getCasl.Get("PowerControl.PeakShift", out GetvReturnValue);
+                getCasl.Get(PowerManagerConstants.PEAKSHIFTCASLCOMMAND, out GetvReturnValue);
 
                 var xmlPeakShiftValue = GetvReturnValue.ToString();
                 GetPeakShiftTimesOutput peakShift = XmlHelper.DeserializeFromXmlString<GetPeakShiftTimesOutput>(xmlPeakShiftValue);
 
-                getCasl.Get("PowerControl.BatterySwitchThreshold", out GetvReturnValue);
+                getCasl.Get(PowerManagerConstants.THRESHOLDCASLCOMMAND, out GetvReturnValue);
 
                 string returnedValue = GetvReturnValue.ToString();
                 //CASL's MQL is just numbers
